@@ -5,6 +5,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Steamworks;
 
+[assembly: MelonInfo(typeof(AchievementsTab.AchievementsTabMod), "Achievements Tab", "1.0.0", "Achievements Tab")]
+
 namespace AchievementsTab
 {
     public class AchievementsTabMod : MelonMod
