@@ -31,8 +31,8 @@ public static class Host
             Console.WriteLine($"  {Texts(option).First(),-13} at ({option.anchoredPosition.x}, {option.anchoredPosition.y}), width {option.rect.width}");
 
         Click(GameObject.Find("AchievementsOption"));
-        Console.WriteLine("\nClicked ACHIEVEMENTS:");
         Transform content = GameObject.Find("Content").transform;
+        Console.WriteLine($"\nClicked ACHIEVEMENTS (list {((RectTransform)content).sizeDelta.y} high):");
         foreach (string text in Texts(GameObject.Find("Panel").transform, content)) Console.WriteLine("  " + text);
         foreach (Transform row in Children(content)) Console.WriteLine("    " + string.Join(" | ", Texts(row)));
 
@@ -40,7 +40,7 @@ public static class Host
         for (int i = 0; i < 2; i++)
         {
             Click(sort);
-            Console.WriteLine($"\nClicked {Texts(sort.transform).First()}:");
+            Console.WriteLine($"\nClicked {Texts(sort.transform).First()} (list {((RectTransform)content).sizeDelta.y} high):");
             foreach (Transform row in Children(content))
                 Console.WriteLine($"    {Texts(row).First()} | {Texts(row).Last()}");
         }
@@ -116,11 +116,13 @@ public static class Host
     public static void Start(MonoBehaviour behaviour)
     {
         behaviour.GetType().GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(behaviour, null);
+        UnityEngine.Object.EndFrame();
     }
 
     public static void Click(GameObject target)
     {
         ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerClickHandler);
+        UnityEngine.Object.EndFrame();
     }
 
     /// <summary>One frame with the key pressed: MelonLoader calls the mod's OnUpdate.</summary>
@@ -129,6 +131,7 @@ public static class Host
         Input.KeyDownThisFrame = key;
         mod.OnUpdate();
         Input.KeyDownThisFrame = KeyCode.None;
+        UnityEngine.Object.EndFrame();
     }
 
     public static bool IsOpen() { return GameObject.Find("AchievementsTabCanvas") != null; }

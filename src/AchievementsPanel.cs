@@ -294,7 +294,12 @@ namespace AchievementsTab
 			if (_contentRT == null) return;
 
 			for (int i = _contentRT.childCount - 1; i >= 0; i--)
+			{
+				// Destroy waits for the end of the frame. Hiding the old row now keeps it out of
+				// the layout passes below.
+				_contentRT.GetChild(i).gameObject.SetActive(false);
 				UnityEngine.Object.Destroy(_contentRT.GetChild(i).gameObject);
+			}
 
 			var rows = new List<Row>();
 			var seenSteamNames = new HashSet<string>();

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UI assembly (UnityEngine.UI with UnityEngine.EventSystems), written from
-// what the mod calls. Settings are held as set; nothing is drawn or laid out.
+// what the mod calls. Settings are held as set; nothing is drawn, and layout is only the list's
+// height.
 using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -93,7 +94,17 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        // Lays out the root alone: a vertical group stacks its active children, and a
+        // ContentSizeFitter gives the root the height they take.
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            VerticalLayoutGroup group = layoutRoot.GetComponent<VerticalLayoutGroup>();
+            ContentSizeFitter fitter = layoutRoot.GetComponent<ContentSizeFitter>();
+            if (group == null || fitter == null || fitter.verticalFit != ContentSizeFitter.FitMode.PreferredSize) return;
+            float[] heights = layoutRoot.children.Where(c => c.gameObject.activeSelf)
+                .Select(c => c.GetComponent<LayoutElement>() is LayoutElement e ? System.Math.Max(e.minHeight, e.preferredHeight) : ((RectTransform)c).rect.height).ToArray();
+            layoutRoot.sizeDelta.y = group.padding.top + group.padding.bottom + heights.Sum() + group.spacing * System.Math.Max(0, heights.Length - 1);
+        }
     }
 }
 

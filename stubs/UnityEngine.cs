@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.CoreModule), written from what the mod calls. No
-// rendering, no layout and no engine loop: it holds the state that the mod sets and reads back.
+// rendering and no engine loop (the host ends each frame): it holds the state that the mod sets
+// and reads back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,13 +17,24 @@ namespace UnityEngine
             return (T)(Object)(original as GameObject).Clone(parent);
         }
 
+        private static readonly List<GameObject> destroyed = new List<GameObject>();
+
+        // As in Unity, the object stays in place until the end of the frame.
         public static void Destroy(Object obj)
         {
-            GameObject go = obj as GameObject;
-            if (go == null) return;
-            go.transform.SetParent(null, false);
-            foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
-                GameObject.all.Remove(t.gameObject);
+            if (obj is GameObject go) destroyed.Add(go);
+        }
+
+        /// <summary>The engine's end of frame, called by the host: destroyed objects go now.</summary>
+        public static void EndFrame()
+        {
+            foreach (GameObject go in destroyed)
+            {
+                go.transform.SetParent(null, false);
+                foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
+                    GameObject.all.Remove(t.gameObject);
+            }
+            destroyed.Clear();
         }
     }
 

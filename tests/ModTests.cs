@@ -148,8 +148,12 @@ public class ModTests
         SaveManager.Loaded.Achievements.Add(new UnlockedAchievement { AchievementType = typeof(SecretWordAchievement), DateUnlocked = new DateTime(2026, 2, 5) });
         Open();
         GameObject sort = GameObject.Find("SortButton");
+        RectTransform content = (RectTransform)GameObject.Find("Content").transform;
+        float height = content.sizeDelta.y;
         Assert.Equal(new[] { "Sort: Unlocked first", "Secret Word", "First Word", "Bookworm" }, Host.Texts(sort.transform).Concat(Order().Take(3)));
         Host.Click(sort);
+        // The old rows, destroyed only at the end of the frame, take no room in the new list.
+        Assert.Equal(height, content.sizeDelta.y);
         Assert.Equal(new[] { "Sort: Locked first", "Bookworm", "Cache 'Em All" }, Host.Texts(sort.transform).Concat(Order().Take(2)));
         Assert.Equal(new[] { "Secret Word", "First Word" }, Order().Skip(14));
         Host.Click(sort);
