@@ -219,26 +219,26 @@ namespace AchievementsTab
                     lower.Add(c);
             }
 
-            float newY;
+            float step;
             if (lower.Count > 0)
             {
                 // Max of the lower Y values is the button directly beneath QUEST, so the step
                 // equals the existing spacing.
-                float minY = lower.Max(delegate (RectTransform c) { return c.anchoredPosition.y; });
-                newY = originalY - minY;
+                float nearestY = lower.Max(c => c.anchoredPosition.y);
+                step = originalY - nearestY;
             }
             else
             {
                 // With nothing below, one button height plus 24 px is used as the step.
-                newY = questsRT.rect.height + 24f;
+                step = questsRT.rect.height + 24f;
             }
 
-            cloneRT.anchoredPosition = new Vector2(originalX, originalY - newY);
+            cloneRT.anchoredPosition = new Vector2(originalX, originalY - step);
             clone.transform.SetSiblingIndex(questsRT.GetSiblingIndex() + 1);
             // Everything below moves down by the same step, which frees the slot the clone now
             // fills.
             foreach (RectTransform lt in lower)
-                lt.anchoredPosition = new Vector2(lt.anchoredPosition.x, lt.anchoredPosition.y - newY);
+                lt.anchoredPosition = new Vector2(lt.anchoredPosition.x, lt.anchoredPosition.y - step);
         }
     }
 }
