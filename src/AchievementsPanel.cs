@@ -180,7 +180,7 @@ namespace AchievementsTab
 			sortRT.sizeDelta = new Vector2(330, 56);
 			sortRT.anchoredPosition = new Vector2(-96, -24);
 			Button sortButton = sortBtn.AddComponent<Button>();
-			sortButton.onClick.AddListener((UnityEngine.Events.UnityAction)CycleSort);
+			sortButton.onClick.AddListener(CycleSort);
 			sortBtn.AddComponent<ButtonFeel>();
 			_sortLabel = NewText(sortBtn.transform, "SortLabel", "", 22, Color.white, TextAlignmentOptions.Center);
 			Stretch(_sortLabel.transform as RectTransform);
@@ -195,7 +195,7 @@ namespace AchievementsTab
 			closeRT.sizeDelta = new Vector2(56, 56);
 			closeRT.anchoredPosition = new Vector2(-24, -24);
 			Button closeButton = closeBtn.AddComponent<Button>();
-			closeButton.onClick.AddListener((UnityEngine.Events.UnityAction)Close);
+			closeButton.onClick.AddListener(Close);
 			closeBtn.AddComponent<ButtonFeel>();
 			TextMeshProUGUI x = NewText(closeBtn.transform, "X", "×", 36, Color.white, TextAlignmentOptions.Center);
 			Stretch(x.transform as RectTransform);
@@ -436,7 +436,7 @@ namespace AchievementsTab
 
 			if (row.UnlocksItem != null)
 			{
-				TextMeshProUGUI unlocksText = NewText(left.transform, "Unlocks", "Unlocks: " + row.UnlocksItem, 19, new Color(0.45f, 0.85f, 0.8f), TextAlignmentOptions.Left);
+				NewText(left.transform, "Unlocks", "Unlocks: " + row.UnlocksItem, 19, new Color(0.45f, 0.85f, 0.8f), TextAlignmentOptions.Left);
 			}
 
 			// Locked rows with some progress: bar + progress text under the description.
