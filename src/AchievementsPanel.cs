@@ -345,13 +345,13 @@ namespace AchievementsTab
 			{
 				// Skips extras that already appeared through an Achievement class.
 				if (seenSteamNames.Contains(steam)) continue;
-				ProgressInfo pInfoE = ProgressTrackers.GetProgress(steam);
+				ProgressInfo progress = ProgressTrackers.GetProgress(steam);
 				// An extra counts as unlocked if Steam reports it, or if its tracker has reached
 				// 100% even before Steam does. Extras have no save entry, so they never carry an
 				// unlock date.
-				bool unlocked = SteamHasAchievement(steam) || (pInfoE != null && pInfoE.Fraction >= 1.0);
+				bool unlocked = SteamHasAchievement(steam) || (progress != null && progress.Fraction >= 1.0);
 				// With no UnlocksItem set, these rows never show an "Unlocks:" line.
-				rows.Add(new Row { Name = name, Description = desc, Unlocked = unlocked, Progress = unlocked ? null : pInfoE });
+				rows.Add(new Row { Name = name, Description = desc, Unlocked = unlocked, Progress = unlocked ? null : progress });
 			}
 
 			IEnumerable<Row> ordered;
