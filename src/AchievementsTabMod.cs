@@ -1,9 +1,5 @@
-using HarmonyLib;
 using MelonLoader;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
-using Steamworks;
 
 [assembly: MelonInfo(typeof(AchievementsTab.AchievementsTabMod), "Achievements Tab", "1.0.0", "Achievements Tab")]
 
